@@ -1,0 +1,173 @@
+using System;
+using System.Threading.Tasks;
+using AutoMapper;
+using Ixdalin.Map.Api.Models;
+using Ixdalin.MessageBroker.Contracts.Payloads;
+using Ixdalin.MessageBroker.Contracts.RequestResponse;
+using Ixdalin.MessageBroker.Contracts.RequestResponse.Scenes;
+using MassTransit;
+using MediatR;
+using Microsoft.Extensions.Logging;
+
+namespace Ixdalin.Map.Api.Consumers
+{
+    /// <summary>
+    /// Answers add, update and delete requests for scenes. Every request gets one reply, either a
+    /// SceneModifiedResponse or an IErrorResponse.
+    /// </summary>
+    internal class SceneModifyRequestConsumer :
+        IConsumer<IAddSceneRequest>,
+        IConsumer<IUpdateSceneRequest>,
+        IConsumer<IDeleteSceneRequest>
+    {
+        private readonly ILogger<SceneModifyRequestConsumer> _logger;
+        private readonly IMapper _mapper;
+        private readonly IMediator _mediator;
+
+        public SceneModifyRequestConsumer(
+            ILogger<SceneModifyRequestConsumer> logger,
+            IMapper mapper,
+            IMediator mediator)
+        {
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
+            _mediator = mediator ?? throw new ArgumentNullException(nameof(mediator));
+        }
+
+        /// <summary>
+        /// On success the new scene is reloaded by id, so the reply reflects the stored values,
+        /// including anything set by the command handler.
+        /// </summary>
+        public async Task Consume(ConsumeContext<IAddSceneRequest> context)
+        {
+            var invoice = context.Message.Scene;
+            _logger.LogDebug("Scene create request: {0}", invoice.Name);
+
+            var result = await _mediator.Send(new AddSceneCommand(
+                                                  invoice.Name,
+                                                  invoice.Description,
+                                                  invoice.Scale,
+                                                  invoice.DivisionId)).ConfigureAwait(false);
+
+            if (result.Success)
+            {
+                _logger.LogInformation("Created scene: {0}", result.AffectedEntityId);
+
+                // The reload's result is mapped without checking whether the lookup succeeded.
+                var cmdResult = await _mediator.Send(new GetSceneByIdCommand(result.AffectedEntityId)).ConfigureAwait(false);
+                var model = _mapper.Map<SceneInfo>(cmdResult.Result);
+
+                var response = new SceneModifiedResponse()
+                {
+                    Entity = model
+                };
+
+                await context.RespondAsync(response).ConfigureAwait(false);
+                return;
+            }
+
+            _logger.LogWarning("Scene add request failed. Error message: {0}", result.Message);
+
+            var errorResponse = new ErrorResponse()
+            {
+                ErrorMessage = result.Message
+            };
+
+            await context.RespondAsync<IErrorResponse>(errorResponse).ConfigureAwait(false);
+        }
+
+        public async Task Consume(ConsumeContext<IUpdateSceneRequest> context)
+        {
+            var invoice = context.Message.Scene;
+            _logger.LogDebug("Scene update request: {0}", invoice.Id);
+
+            // Besides the basic fields, an update can also change the DivisionId and the thumbnail
+            // and overview image references.
+            var result = await _mediator.Send(new UpdateSceneCommand(
+                                                  invoice.Id,
+                                                  invoice.Name,
+                                                  invoice.Description,
+                                                  invoice.Scale,
+                                                  invoice.DivisionId,
+                                                  invoice.ThumbnailSceneImageId,
+                                                  invoice.OverviewSceneImageId)).ConfigureAwait(false);
+
+            if (result.Success)
+            {
+                _logger.LogInformation("Updated scene: {0}", result.AffectedEntityId);
+                var cmdResult = await _mediator.Send(new GetSceneByIdCommand(result.AffectedEntityId)).ConfigureAwait(false);
+                var model = _mapper.Map<SceneInfo>(cmdResult.Result);
+
+                var response = new SceneModifiedResponse()
+                {
+                    Entity = model
+                };
+
+                await context.RespondAsync(response).ConfigureAwait(false);
+
+                return;
+            }
+
+            _logger.LogWarning("Scene update request failed. Error message: {0}", result.Message);
+
+            var errorResponse = new ErrorResponse()
+            {
+                ErrorMessage = result.Message
+            };
+
+            await context.RespondAsync<IErrorResponse>(errorResponse).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Once the delete succeeds, the entity no longer exists to reload. The reply therefore
+        /// echoes the scene exactly as it arrived in the request.
+        /// </summary>
+        public async Task Consume(ConsumeContext<IDeleteSceneRequest> context)
+        {
+            var invoice = context.Message.Scene;
+            _logger.LogDebug("Scene delete request: {0}", invoice.Id);
+
+            var result = await _mediator.Send(new DeleteSceneCommand(invoice.Id)).ConfigureAwait(false);
+
+            if (result.Success)
+            {
+                _logger.LogInformation("Deleted scene: {0}", result.AffectedEntityId);
+
+                // The request's SceneInfo is returned unchanged, so any field the caller left
+                // empty stays empty in the reply.
+                var response = new SceneModifiedResponse()
+                {
+                    Entity = invoice
+                };
+
+                await context.RespondAsync(response).ConfigureAwait(false);
+                return;
+            }
+
+            _logger.LogWarning("Scene delete request failed. Error message: {0}", result.Message);
+
+            // The error reply has only a message. ErrorCode is always 0.
+            var errorResponse = new ErrorResponse()
+            {
+                ErrorMessage = result.Message
+            };
+
+            await context.RespondAsync<IErrorResponse>(errorResponse).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// These private classes satisfy the bus contracts. The replies are sent through these
+        /// concrete types.
+        /// </summary>
+        private class SceneModifiedResponse: ISceneModifiedResponse
+        {
+            public SceneInfo Entity { get; set; }
+        }
+
+        private class ErrorResponse: IErrorResponse
+        {
+            public string ErrorMessage { get; set; }
+            public int ErrorCode { get; set; }
+        }
+    }
+}
