@@ -1,7 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using Ixdalin.Map.Api.Models;
+using Ixdalin.Map.Api.Application.Commands;
+using Ixdalin.Map.Api.Application.Services;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.SceneImages;
@@ -44,11 +45,12 @@ namespace Ixdalin.Map.Api.Consumers
             _logger.LogDebug("Scene image create request: {0}", invoice.FileName);
 
             var result = await _mediator.Send(new AddSceneImageCommand(
+                                                  invoice.SceneId,
                                                   invoice.FileName,
+                                                  invoice.FileType,
                                                   invoice.FileData,
-                                                  invoice.FileLink,
-                                                  invoice.Description,
-                                                  invoice.FileType)).ConfigureAwait(false);
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {
@@ -82,8 +84,8 @@ namespace Ixdalin.Map.Api.Consumers
         }
 
         /// <summary>
-        /// Works like add, but the target is identified by invoice.Id, and the reply reflects the
-        /// image as stored after the update.
+        /// Works like add, but the image of the scene invoice.SceneId is replaced, and the reply
+        /// reflects the image as stored after the update.
         /// </summary>
         public async Task Consume(ConsumeContext<IUpdateSceneImageRequest> context)
         {
@@ -91,12 +93,13 @@ namespace Ixdalin.Map.Api.Consumers
             _logger.LogDebug("Scene image update request: {0}", invoice.Id);
 
             var result = await _mediator.Send(new UpdateSceneImageCommand(
-                                                  invoice.Id,
+                                                  invoice.SceneId,
                                                   invoice.FileName,
+                                                  invoice.FileType,
                                                   invoice.FileData,
-                                                  invoice.FileLink,
-                                                  invoice.Description,
-                                                  invoice.FileType)).ConfigureAwait(false);
+                                                  invoice.ConcurrencyToken,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {

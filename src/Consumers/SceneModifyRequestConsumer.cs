@@ -1,7 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using Ixdalin.Map.Api.Models;
+using Ixdalin.Map.Api.Application.Commands;
+using Ixdalin.Map.Api.Application.Services;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.Scenes;
@@ -46,8 +47,11 @@ namespace Ixdalin.Map.Api.Consumers
             var result = await _mediator.Send(new AddSceneCommand(
                                                   invoice.Name,
                                                   invoice.Description,
-                                                  invoice.Scale,
-                                                  invoice.DivisionId)).ConfigureAwait(false);
+                                                  invoice.ParentSceneId,
+                                                  invoice.IsHome,
+                                                  invoice.DivisionId,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {
@@ -81,16 +85,18 @@ namespace Ixdalin.Map.Api.Consumers
             var invoice = context.Message.Scene;
             _logger.LogDebug("Scene update request: {0}", invoice.Id);
 
-            // Besides the basic fields, an update can also change the DivisionId and the thumbnail
-            // and overview image references.
+            // Besides the basic fields, an update can also change the DivisionId, the parent and the
+            // home flag.
             var result = await _mediator.Send(new UpdateSceneCommand(
                                                   invoice.Id,
                                                   invoice.Name,
                                                   invoice.Description,
-                                                  invoice.Scale,
+                                                  invoice.IsHome,
+                                                  invoice.ConcurrencyToken,
+                                                  invoice.ParentSceneId,
                                                   invoice.DivisionId,
-                                                  invoice.ThumbnailSceneImageId,
-                                                  invoice.OverviewSceneImageId)).ConfigureAwait(false);
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {
@@ -127,7 +133,11 @@ namespace Ixdalin.Map.Api.Consumers
             var invoice = context.Message.Scene;
             _logger.LogDebug("Scene delete request: {0}", invoice.Id);
 
-            var result = await _mediator.Send(new DeleteSceneCommand(invoice.Id)).ConfigureAwait(false);
+            var result = await _mediator.Send(new RemoveSceneCommand(
+                                                  invoice.Id,
+                                                  invoice.ConcurrencyToken,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {

@@ -1,7 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using Ixdalin.Map.Api.Models;
+using Ixdalin.Map.Api.Application.Commands;
+using Ixdalin.Map.Api.Application.Services;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.SceneNodes;
@@ -35,8 +36,8 @@ namespace Ixdalin.Map.Api.Consumers
         }
 
         /// <summary>
-        /// A new node is tied to a scene and an optional template through SceneId and
-        /// SceneNodeTemplateId. The stored node is reloaded for the reply.
+        /// A new node is tied to a scene through SceneId. The stored node is reloaded for the
+        /// reply.
         /// </summary>
         public async Task Consume(ConsumeContext<IAddSceneNodeRequest> context)
         {
@@ -44,17 +45,14 @@ namespace Ixdalin.Map.Api.Consumers
             _logger.LogDebug("Scene node create request: {0}", invoice.Name);
 
             var result = await _mediator.Send(new AddSceneNodeCommand(
+                                                  invoice.SceneId,
+                                                  invoice.ModuleNodeId,
+                                                  invoice.ModuleId,
                                                   invoice.Name,
                                                   invoice.Description,
-                                                  invoice.SceneNodeType,
-                                                  invoice.SceneId,
-                                                  invoice.SceneNodeTemplateId,
-                                                  invoice.Iconified,
-                                                  invoice.RelatedHardwareIds,
-                                                  invoice.SceneImageId,
-                                                  invoice.X,
-                                                  invoice.Y,
-                                                  invoice.DisplayOrder)).ConfigureAwait(false);
+                                                  invoice.Properties,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {
@@ -89,19 +87,19 @@ namespace Ixdalin.Map.Api.Consumers
             var invoice = context.Message.SceneNode;
             _logger.LogDebug("Scene node update request: {0}", invoice.Id);
 
-            // Unlike add, the update passes neither SceneId nor SceneNodeTemplateId, so a node
-            // cannot be moved to another scene or template this way.
+            // The node is looked up inside the given SceneId, so a node cannot be moved to another
+            // scene this way.
             var result = await _mediator.Send(new UpdateSceneNodeCommand(
                                                   invoice.Id,
+                                                  invoice.SceneId,
+                                                  invoice.ModuleNodeId,
+                                                  invoice.ModuleId,
                                                   invoice.Name,
                                                   invoice.Description,
-                                                  invoice.SceneNodeType,
-                                                  invoice.Iconified,
-                                                  invoice.RelatedHardwareIds,
-                                                  invoice.SceneImageId,
-                                                  invoice.X,
-                                                  invoice.Y,
-                                                  invoice.DisplayOrder)).ConfigureAwait(false);
+                                                  invoice.ConcurrencyToken,
+                                                  invoice.Properties,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {
@@ -138,9 +136,13 @@ namespace Ixdalin.Map.Api.Consumers
             var invoice = context.Message.SceneNode;
             _logger.LogDebug("Scene node delete request: {0}", invoice.Id);
 
-            // Only the Id from the payload is used. The other payload fields reach the reply but
-            // are not checked against the stored node.
-            var result = await _mediator.Send(new DeleteSceneNodeCommand(invoice.Id)).ConfigureAwait(false);
+            // Only the Id and the ConcurrencyToken from the payload are used. The other payload
+            // fields reach the reply but are not checked against the stored node.
+            var result = await _mediator.Send(new RemoveSceneNodeCommand(
+                                                  invoice.Id,
+                                                  invoice.ConcurrencyToken,
+                                                  new UserService(context.Message.UserContext),
+                                                  context.Message.Context)).ConfigureAwait(false);
 
             if (result.Success)
             {

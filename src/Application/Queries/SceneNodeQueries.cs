@@ -3,7 +3,7 @@ using Ixdalin.Map.Api.Models;
 using Dapper;
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using MySqlConnector;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -18,7 +18,7 @@ namespace Ixdalin.Map.Api.Application.Queries
 
         public async Task<IEnumerable<SceneNodeInfo>> GetAll()
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
 
             // One query fetches the ids, then each node is loaded on its own connection, so pool
@@ -35,7 +35,7 @@ namespace Ixdalin.Map.Api.Application.Queries
 
         public async Task<SceneNodeInfo> GetSceneNode(int sceneNodeId)
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
 
             var queryParameters = new DynamicParameters();
@@ -54,7 +54,7 @@ namespace Ixdalin.Map.Api.Application.Queries
 
         public async Task<IEnumerable<SceneNodeInfo>> GetSceneNodes(int sceneId)
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
 
             var queryParameters = new DynamicParameters();

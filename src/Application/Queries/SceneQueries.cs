@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using MySqlConnector;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.Map.Api.Configuration;
@@ -28,7 +28,7 @@ namespace Ixdalin.Map.Api.Application.Queries
         /// </summary>
         public async Task<SceneInfo> GetSceneAsync(int sceneId)
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
             var parameters = new DynamicParameters();
             parameters.Add("@SceneId", sceneId);
@@ -50,7 +50,7 @@ namespace Ixdalin.Map.Api.Application.Queries
         /// </summary>
         public async Task<IEnumerable<SceneInfo>> GetScenesAsync()
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
             var query = @"SELECT o.[Id] as [Id] FROM [map].[scenes] o";    
 
@@ -67,7 +67,7 @@ namespace Ixdalin.Map.Api.Application.Queries
         /// </summary>
         public async Task<int?> GetHomeSceneAsync()
         {
-            using var connection = new SqlConnection(_options.ConnectionString);
+            using var connection = new MySqlConnection(_options.ConnectionString);
             await connection.OpenAsync();
             var parameters = new DynamicParameters();
             parameters.Add("@Value", true);
