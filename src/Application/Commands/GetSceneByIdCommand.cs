@@ -5,6 +5,7 @@ using AutoMapper;
 using Ixdalin.Map.Api.Models;
 using Ixdalin.Map.Domain.AggregatesModel.SceneAggregate;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 
 namespace Ixdalin.Map.Api.Application.Commands
 {
@@ -31,7 +32,7 @@ namespace Ixdalin.Map.Api.Application.Commands
 
         public async Task<QueryResult<SceneInfo>> Handle(GetSceneByIdCommand request, CancellationToken cancellationToken)
         {
-            var scene = await _sceneRepository.GetAsync(request.SceneId);
+            var scene = await _sceneRepository.GetAll().SingleOrDefaultAsync(x => x.Id == request.SceneId, cancellationToken);
             return new QueryResult<SceneInfo>(_mapper.Map<SceneInfo>(scene));
         }
     }
