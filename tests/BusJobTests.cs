@@ -51,11 +51,15 @@ namespace Ixdalin.Map.Api.Tests
             var first = await AddSceneAsync("First", "D1");
             await AddSceneAsync("Second", "D1");
             await AddSceneAsync("Other", "D2");
+            var site = await AddSceneAsync("Site", "D2");
+            await AddSceneAsync("Hall", "D1", site.Id);
+            await AddSceneAsync("Yard", "D2", site.Id);
 
             var all = await RequestAsync<IScenesRequest, IScenesResponse>(new { UserContext = User("D1"), SceneId = (int?)null });
             var one = await RequestAsync<IScenesRequest, IScenesResponse>(new { UserContext = User("D1"), SceneId = (int?)first.Id });
 
-            Assert.Equal(new[] { "First", "Second" }, all.Message.Scenes.Select(x => x.Name).OrderBy(x => x));
+            Assert.Equal(new[] { "First", "Hall", "Second", "Site" }, all.Message.Scenes.Select(x => x.Name).OrderBy(x => x));
+            Assert.Null(all.Message.Scenes.Single(x => x.Name == "Site").Description);
             Assert.Equal("D1", Assert.Single(one.Message.Scenes).DivisionId);
         }
 
@@ -134,9 +138,12 @@ namespace Ixdalin.Map.Api.Tests
         {
             var scene = await AddSceneAsync("Hall", "D1");
 
+            var stale = await ModifyAsync<IDeleteSceneRequest, ISceneModifiedResponse>("Scene",
+                new SceneInfo { Id = scene.Id, ConcurrencyToken = new byte[16] }, "D1");
             var response = await ModifyAsync<IDeleteSceneRequest, ISceneModifiedResponse>("Scene",
                 new SceneInfo { Id = scene.Id, ConcurrencyToken = scene.RowVersion }, "D1");
 
+            Assert.Contains("old concurrency token", Error(stale));
             Assert.Equal(scene.Id, Entity(response).Entity.Id);
             Assert.Null(await LoadAsync(scene.Id));
         }

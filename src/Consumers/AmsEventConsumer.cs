@@ -85,13 +85,14 @@ namespace Ixdalin.Map.Api.Consumers
                     await _sceneRepository.UpdateAsync(scene, scene.RowVersion);
                 }
 
-                // One save commits all the reassignments together. If it throws, the error is only
-                // logged and the event still counts as consumed.
+                // One save commits all the reassignments together. If it throws, the error is logged
+                // and the event faults, so it is kept in the endpoint's error queue.
                 await _sceneRepository.UnitOfWork.SaveEntitiesAsync();
             }
             catch (Exception e)
             {
                 _logger.LogError(e, "Failed to migrate scene");
+                throw;
             }
         }
     }

@@ -54,12 +54,10 @@ namespace Ixdalin.Map.Api.Consumers
             }
             catch (Exception e)
             {
-                // The exception is swallowed here, so the caller cannot tell an error from an
-                // empty result.
+                // The exception is logged and reported to the caller as a fault.
                 _logger.LogError(e, "Failed to handle scenes request");
+                throw;
             }
-
-            return new SceneImagesResponse(Enumerable.Empty<MessageBroker.Contracts.Payloads.SceneImageInfo>());
         }
 
         private class SceneImagesResponse: ISceneImagesResponse

@@ -48,8 +48,8 @@ namespace Ixdalin.Map.Api.Consumers
 
 		private async Task<ISceneNodesResponse> HandleRequestAsync(ISceneNodesRequest request)
 		{
-			// Any failure in the query or the mapping is logged and turned into an empty list, so
-			// callers cannot tell an error from a scene with no nodes.
+			// Any failure in the query or the mapping is logged and reported to the requester as a
+			// fault, so callers can tell an error from a scene with no nodes.
 			try
 			{
 				var sceneNodes = await _sceneNodeService.QueryAsync(request).ConfigureAwait(false);
@@ -59,9 +59,8 @@ namespace Ixdalin.Map.Api.Consumers
 			catch (Exception e)
 			{
 				_logger.LogError(e, "Failed to handle scene nodes request");
+				throw;
 			}
-
-			return new SceneNodesResponse(Enumerable.Empty<APIModel.SceneNodeInfo>());
 		}
 
 		private class SceneNodesResponse : ISceneNodesResponse

@@ -44,8 +44,7 @@ namespace Ixdalin.Map.Api.Consumers
 
 		private async Task<IScenesResponse> HandleRequestAsync(IScenesRequest request)
 		{
-			// Errors from the service or mapper are logged and reported as an empty scene list
-			// rather than as a fault.
+			// Errors from the service or mapper are logged and reported to the requester as a fault.
 			try
 			{
 				var scenes = await _sceneService.QueryAsync(request).ConfigureAwait(false);
@@ -55,9 +54,8 @@ namespace Ixdalin.Map.Api.Consumers
 			catch (Exception e)
 			{
 				_logger.LogError(e, "Failed to handle scenes request");
+				throw;
 			}
-
-			return new ScenesResponse(Enumerable.Empty<APIModel.SceneInfo>());
 		}
 
 		private class ScenesResponse : IScenesResponse

@@ -41,9 +41,8 @@ namespace Ixdalin.Map.Api.Application.Commands {
         return result;
       }
       catch {
-        // Any exception in the inner command is turned into the default response, which is null
-        // for a reference type.
-        return default;
+        // Any exception in the inner command reaches the caller.
+        throw;
       }
     }
   }

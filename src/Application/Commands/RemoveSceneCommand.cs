@@ -36,8 +36,6 @@ namespace Ixdalin.Map.Api.Application.Commands {
                               IUserService userService,
                               IDictionary<string, string> context)
       : base(userService, context) {
-      // ConcurrencyToken is stored here, but the remove handler passes the row version of each
-      // loaded scene to DeleteAsync.
       SceneId = sceneId;
       ConcurrencyToken = concurrencyToken;
     }

@@ -44,8 +44,7 @@ namespace Ixdalin.Map.Api.Application.Commands {
       await RemoveTreeAsync(scene, request, removedScenes);
 
       var operationResult = await _sceneRepository.UnitOfWork.SaveEntitiesAsync(cancellationToken);
-      // The root scene also appears inside removedScenes, so the result lists it twice.
-      operationResult.Entities.Add(scene);
+      // The root scene is the last of removedScenes.
       operationResult.Entities.AddRange(removedScenes);
       return operationResult;
     }
@@ -60,8 +59,9 @@ namespace Ixdalin.Map.Api.Application.Commands {
       foreach (var subScene in subScenes) {
         await RemoveTreeAsync(subScene, request, removedScenes);
       }
+      // The root scene is checked against the request's token, its descendants against their own.
       await _sceneRepository.DeleteAsync(parentScene.Id,
-                                         parentScene.RowVersion);
+                                         parentScene.Id == request.SceneId ? request.ConcurrencyToken : parentScene.RowVersion);
       parentScene.RemoveScene(request.Context);
       removedScenes.Add(parentScene);
     }

@@ -33,7 +33,7 @@ namespace Ixdalin.Map.Api.Application.Services
 
             // perform query
             var query = _sceneRepository.GetAll(onlyPublished: false, modulesRequired: false, imageDataRequired: true);
-            query = query.Where(x => x != null && grantedDivisions.Contains(x.DivisionId));
+            query = query.Where(x => x != null);
 
             // add optional filters
             if (request.SceneId.HasValue)
@@ -44,8 +44,8 @@ namespace Ixdalin.Map.Api.Application.Services
             // request list of scenes
             var sceneList = await query.ToListAsync();
 
-            // return scene infos
-            return sceneList.Select(x => _mapper.Map<SceneInfo>(x)).Select(x => _entityMasker.MaskContent(grantedDivisions, x));
+            // return scene infos, shaken to the granted divisions and their parents
+            return _shakingService.ShakeTree(grantedDivisions, sceneList.Select(x => _mapper.Map<SceneInfo>(x))).Select(x => _entityMasker.MaskContent(grantedDivisions, x));
         }
     }
 }
