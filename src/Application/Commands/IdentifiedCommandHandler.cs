@@ -34,16 +34,10 @@ namespace Ixdalin.Map.Api.Application.Commands {
       // The id is recorded before the command runs, so a retry of a request that failed is still
       // treated as a duplicate.
       await _requestManager.CreateRequestForCommandAsync<TCommand>(message.Id);
-      try {
-        // The command is sent without the caller cancellation token, so it cannot be cancelled
-        // part way through.
-        var result = await _mediator.Send(message.Command, default);
-        return result;
-      }
-      catch {
-        // Any exception in the inner command reaches the caller.
-        throw;
-      }
+      // The command is sent without the caller cancellation token, so it cannot be cancelled
+      // part way through. Any exception in the inner command reaches the caller.
+      var result = await _mediator.Send(message.Command, default);
+      return result;
     }
   }
 }
