@@ -41,14 +41,14 @@ namespace Ixdalin.Map.Api.Consumers
         /// </summary>
         public async Task Consume(ConsumeContext<IAddSceneImageRequest> context)
         {
-            var invoice = context.Message.SceneImage;
-            _logger.LogDebug("Scene image create request: {0}", invoice.FileName);
+            var sceneImage = context.Message.SceneImage;
+            _logger.LogDebug("Scene image create request: {0}", sceneImage.FileName);
 
             var result = await _mediator.Send(new AddSceneImageCommand(
-                                                  invoice.SceneId,
-                                                  invoice.FileName,
-                                                  invoice.FileType,
-                                                  invoice.FileData,
+                                                  sceneImage.SceneId,
+                                                  sceneImage.FileName,
+                                                  sceneImage.FileType,
+                                                  sceneImage.FileData,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -84,20 +84,20 @@ namespace Ixdalin.Map.Api.Consumers
         }
 
         /// <summary>
-        /// Works like add, but the image of the scene invoice.SceneId is replaced, and the reply
+        /// Works like add, but the image of scene sceneImage.SceneId is replaced, and the reply
         /// reflects the image as stored after the update.
         /// </summary>
         public async Task Consume(ConsumeContext<IUpdateSceneImageRequest> context)
         {
-            var invoice = context.Message.SceneImage;
-            _logger.LogDebug("Scene image update request: {0}", invoice.Id);
+            var sceneImage = context.Message.SceneImage;
+            _logger.LogDebug("Scene image update request: {0}", sceneImage.Id);
 
             var result = await _mediator.Send(new UpdateSceneImageCommand(
-                                                  invoice.SceneId,
-                                                  invoice.FileName,
-                                                  invoice.FileType,
-                                                  invoice.FileData,
-                                                  invoice.ConcurrencyToken,
+                                                  sceneImage.SceneId,
+                                                  sceneImage.FileName,
+                                                  sceneImage.FileType,
+                                                  sceneImage.FileData,
+                                                  sceneImage.ConcurrencyToken,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 

@@ -41,15 +41,15 @@ namespace Ixdalin.Map.Api.Consumers
         /// </summary>
         public async Task Consume(ConsumeContext<IAddSceneRequest> context)
         {
-            var invoice = context.Message.Scene;
-            _logger.LogDebug("Scene create request: {0}", invoice.Name);
+            var scene = context.Message.Scene;
+            _logger.LogDebug("Scene create request: {0}", scene.Name);
 
             var result = await _mediator.Send(new AddSceneCommand(
-                                                  invoice.Name,
-                                                  invoice.Description,
-                                                  invoice.ParentSceneId,
-                                                  invoice.IsHome,
-                                                  invoice.DivisionId,
+                                                  scene.Name,
+                                                  scene.Description,
+                                                  scene.ParentSceneId,
+                                                  scene.IsHome,
+                                                  scene.DivisionId,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -82,19 +82,19 @@ namespace Ixdalin.Map.Api.Consumers
 
         public async Task Consume(ConsumeContext<IUpdateSceneRequest> context)
         {
-            var invoice = context.Message.Scene;
-            _logger.LogDebug("Scene update request: {0}", invoice.Id);
+            var scene = context.Message.Scene;
+            _logger.LogDebug("Scene update request: {0}", scene.Id);
 
             // Besides the basic fields, an update can also change the DivisionId, the parent and the
             // home flag.
             var result = await _mediator.Send(new UpdateSceneCommand(
-                                                  invoice.Id,
-                                                  invoice.Name,
-                                                  invoice.Description,
-                                                  invoice.IsHome,
-                                                  invoice.ConcurrencyToken,
-                                                  invoice.ParentSceneId,
-                                                  invoice.DivisionId,
+                                                  scene.Id,
+                                                  scene.Name,
+                                                  scene.Description,
+                                                  scene.IsHome,
+                                                  scene.ConcurrencyToken,
+                                                  scene.ParentSceneId,
+                                                  scene.DivisionId,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -130,12 +130,12 @@ namespace Ixdalin.Map.Api.Consumers
         /// </summary>
         public async Task Consume(ConsumeContext<IDeleteSceneRequest> context)
         {
-            var invoice = context.Message.Scene;
-            _logger.LogDebug("Scene delete request: {0}", invoice.Id);
+            var scene = context.Message.Scene;
+            _logger.LogDebug("Scene delete request: {0}", scene.Id);
 
             var result = await _mediator.Send(new RemoveSceneCommand(
-                                                  invoice.Id,
-                                                  invoice.ConcurrencyToken,
+                                                  scene.Id,
+                                                  scene.ConcurrencyToken,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -147,7 +147,7 @@ namespace Ixdalin.Map.Api.Consumers
                 // empty stays empty in the reply.
                 var response = new SceneModifiedResponse()
                 {
-                    Entity = invoice
+                    Entity = scene
                 };
 
                 await context.RespondAsync(response).ConfigureAwait(false);

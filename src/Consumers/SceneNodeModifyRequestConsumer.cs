@@ -41,16 +41,16 @@ namespace Ixdalin.Map.Api.Consumers
         /// </summary>
         public async Task Consume(ConsumeContext<IAddSceneNodeRequest> context)
         {
-            var invoice = context.Message.SceneNode;
-            _logger.LogDebug("Scene node create request: {0}", invoice.Name);
+            var sceneNode = context.Message.SceneNode;
+            _logger.LogDebug("Scene node create request: {0}", sceneNode.Name);
 
             var result = await _mediator.Send(new AddSceneNodeCommand(
-                                                  invoice.SceneId,
-                                                  invoice.ModuleNodeId,
-                                                  invoice.ModuleId,
-                                                  invoice.Name,
-                                                  invoice.Description,
-                                                  invoice.Properties,
+                                                  sceneNode.SceneId,
+                                                  sceneNode.ModuleNodeId,
+                                                  sceneNode.ModuleId,
+                                                  sceneNode.Name,
+                                                  sceneNode.Description,
+                                                  sceneNode.Properties,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -84,20 +84,20 @@ namespace Ixdalin.Map.Api.Consumers
 
         public async Task Consume(ConsumeContext<IUpdateSceneNodeRequest> context)
         {
-            var invoice = context.Message.SceneNode;
-            _logger.LogDebug("Scene node update request: {0}", invoice.Id);
+            var sceneNode = context.Message.SceneNode;
+            _logger.LogDebug("Scene node update request: {0}", sceneNode.Id);
 
             // The node is looked up inside the given SceneId, so a node cannot be moved to another
             // scene this way.
             var result = await _mediator.Send(new UpdateSceneNodeCommand(
-                                                  invoice.Id,
-                                                  invoice.SceneId,
-                                                  invoice.ModuleNodeId,
-                                                  invoice.ModuleId,
-                                                  invoice.Name,
-                                                  invoice.Description,
-                                                  invoice.ConcurrencyToken,
-                                                  invoice.Properties,
+                                                  sceneNode.Id,
+                                                  sceneNode.SceneId,
+                                                  sceneNode.ModuleNodeId,
+                                                  sceneNode.ModuleId,
+                                                  sceneNode.Name,
+                                                  sceneNode.Description,
+                                                  sceneNode.ConcurrencyToken,
+                                                  sceneNode.Properties,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -133,14 +133,14 @@ namespace Ixdalin.Map.Api.Consumers
         /// </summary>
         public async Task Consume(ConsumeContext<IDeleteSceneNodeRequest> context)
         {
-            var invoice = context.Message.SceneNode;
-            _logger.LogDebug("Scene node delete request: {0}", invoice.Id);
+            var sceneNode = context.Message.SceneNode;
+            _logger.LogDebug("Scene node delete request: {0}", sceneNode.Id);
 
             // Only the Id and the ConcurrencyToken from the payload are used. The other payload
             // fields reach the reply but are not checked against the stored node.
             var result = await _mediator.Send(new RemoveSceneNodeCommand(
-                                                  invoice.Id,
-                                                  invoice.ConcurrencyToken,
+                                                  sceneNode.Id,
+                                                  sceneNode.ConcurrencyToken,
                                                   new UserService(context.Message.UserContext),
                                                   context.Message.Context)).ConfigureAwait(false);
 
@@ -150,7 +150,7 @@ namespace Ixdalin.Map.Api.Consumers
 
                 var response = new SceneNodeModifiedResponse()
                 {
-                    Entity = invoice
+                    Entity = sceneNode
                 };
 
                 await context.RespondAsync(response).ConfigureAwait(false);
