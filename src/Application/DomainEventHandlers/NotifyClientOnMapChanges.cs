@@ -64,9 +64,9 @@ namespace Ixdalin.Map.Api.Application.DomainEventHandlers
                 return Mapper.Map<SceneInfo>(sceneDomainEvent.Scene);
             }
 
-            if (notification is SceneNodeDomainEvent sceneNodeDomainEventEvent)
+            if (notification is SceneNodeDomainEvent sceneNodeDomainEvent)
             {
-                return Mapper.Map<SceneNodeInfo>(sceneNodeDomainEventEvent.SceneNode);
+                return Mapper.Map<SceneNodeInfo>(sceneNodeDomainEvent.SceneNode);
             }
 
             if (notification is SceneImageDomainEvent sceneImageDomainEvent)
