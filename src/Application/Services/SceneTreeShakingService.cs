@@ -7,11 +7,11 @@ namespace Ixdalin.Map.Api.Application.Services
 {
     internal class SceneTreeShakingService : ISceneTreeShakingService
     {
-        private int _getId(SceneInfo x) => x.Id;
+        private int GetId(SceneInfo sceneInfo) => sceneInfo.Id;
 
-        private int _getParentId(SceneInfo y) => y.ParentSceneId ?? -1;
+        private int GetParentId(SceneInfo sceneInfo) => sceneInfo.ParentSceneId ?? -1;
 
-        private bool _isGranted(IEnumerable<string> grantedDivisions, SceneInfo n) => grantedDivisions.Contains(n.DivisionId, StringComparer.InvariantCultureIgnoreCase);
+        private bool IsGranted(IEnumerable<string> grantedDivisions, SceneInfo sceneInfo) => grantedDivisions.Contains(sceneInfo.DivisionId, StringComparer.InvariantCultureIgnoreCase);
 
         public IEnumerable<SceneInfo> ShakeTree(IEnumerable<string> grantedDivisions, IEnumerable<SceneInfo> sceneInfos)
         {
@@ -23,12 +23,12 @@ namespace Ixdalin.Map.Api.Application.Services
             var shakenList = new List<SceneInfo>();
 
             // createa a tree structure, the root is the top node
-            var treeRootItems = Tree<SceneInfo>.GetRootItems(nodes, _getId, _getParentId);
+            var treeRootItems = Tree<SceneInfo>.GetRootItems(nodes, GetId, GetParentId);
 
             foreach (var root in treeRootItems)
             {
-                var tree = Tree<SceneInfo>.BuildTree(nodes, _getId, _getParentId, root.Id);
-                shakenList.AddRange(tree.ShakeTree(x => _isGranted(grantedDivisions, x), n => excludedNodes.Add(n)));
+                var tree = Tree<SceneInfo>.BuildTree(nodes, GetId, GetParentId, root.Id);
+                shakenList.AddRange(tree.ShakeTree(x => IsGranted(grantedDivisions, x), n => excludedNodes.Add(n)));
             }
 
             // mark parent nodes which have invisible child nodes
