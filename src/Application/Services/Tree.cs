@@ -53,7 +53,7 @@ namespace Ixdalin.Map.Api.Application.Services
             }
 
             // Builds every sibling of the root, starting from the root's parent id, so the root
-            // arrives as a fully built node; line 58 then picks it out.
+            // arrives as a fully built node; the Single below then picks it out.
             var builtTree = BuildSubTree(collection, getNodeId, getParentNodeId, getParentNodeId(rootNode));
             if (builtTree == null || !builtTree.Any())
             {
@@ -79,26 +79,26 @@ namespace Ixdalin.Map.Api.Application.Services
         {
             // A no-op default lets NodeValid invoke the callback without a null check.
             itemExcluded ??= n => { };
-            return _ShakeTree(isValid, itemExcluded).Select(x => x.Item);
+            return ShakeTreeItems(isValid, itemExcluded).Select(x => x.Item);
         }
 
         /// <summary>
         /// Returns a flat list: kept descendants are added before their ancestors, and the root
         /// comes last.
         /// </summary>
-        IEnumerable<TreeItem<T>> _ShakeTree(Predicate<T> isValid, Action<T> itemExcluded)
+        IEnumerable<TreeItem<T>> ShakeTreeItems(Predicate<T> isValid, Action<T> itemExcluded)
         {
-            var _childs = new List<TreeItem<T>>();
-            if (NodeValid(_childs, _root, isValid, itemExcluded))
+            var keptItems = new List<TreeItem<T>>();
+            if (NodeValid(keptItems, _root, isValid, itemExcluded))
             {
-                _childs.Add(_root);
+                keptItems.Add(_root);
             }
             else
             {
                 itemExcluded?.Invoke(_root.Item);
             }
 
-            return _childs;
+            return keptItems;
         }
 
         /// <summary>
