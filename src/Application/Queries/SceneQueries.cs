@@ -54,8 +54,8 @@ namespace Ixdalin.Map.Api.Application.Queries
             await connection.OpenAsync();
             var query = @"SELECT o.[Id] as [Id] FROM [map].[scenes] o";    
 
-            dynamic d = await connection.QueryAsync(query);
-            var tasks = ((IEnumerable<dynamic>)d).Select(x => GetSceneAsync((int)x.Id)).ToArray();
+            var queryResponse = await connection.QueryAsync(query);
+            var tasks = queryResponse.Select(x => GetSceneAsync((int)x.Id)).ToArray();
             // All tasks have completed here, so reading their results below does not block.
             await Task.WhenAll(tasks);
             return tasks.Select(x => x.GetAwaiter().GetResult());
