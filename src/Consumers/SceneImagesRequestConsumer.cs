@@ -12,7 +12,7 @@ using Microsoft.Extensions.Logging;
 namespace Ixdalin.Map.Api.Consumers
 {
     /// <summary>
-    /// Answers image queries. A failed query still returns an empty list rather than a fault.
+    /// Answers image queries; a failed query is reported to the requester as a fault.
     /// </summary>
     internal class SceneImagesRequestConsumer : IConsumer<ISceneImagesRequest>
     {

@@ -15,7 +15,7 @@ namespace Ixdalin.Map.Api.Consumers
 {
 	/// <summary>
 	/// Answers scene-node queries over the bus; every non-null request gets exactly one response,
-	/// even when the lookup fails.
+	/// or a fault when the lookup fails.
 	/// </summary>
 	internal class SceneNodesRequestConsumer : IConsumer<ISceneNodesRequest>
 	{
