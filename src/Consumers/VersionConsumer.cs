@@ -34,7 +34,7 @@ namespace Ixdalin.Map.Api.Consumers
 			await context.Publish<IVersionFact>(HandleMessage(context.Message));
 		}
 		
-		private IVersionFact HandleMessage(ISendVersionCommand c)
+		private IVersionFact HandleMessage(ISendVersionCommand command)
 		{
 			// Reads the assembly holding this consumer, so the versions describe this service's
 			// build.
